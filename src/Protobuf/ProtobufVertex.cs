@@ -19,9 +19,9 @@ namespace Belsavel.Core.Protobuf {
         /// </summary>
         protected static void AddToModel( RuntimeTypeModel model, Type type, bool isDynamic ) {
             MetaType metaType = model.Add( type, true );
-            metaType.AddField( 1, "x", typeof(T), typeof(T) );
-            metaType.AddField( 2, "y", typeof(T), typeof(T) );
-            metaType.AddField( 3, "z", typeof(T), typeof(T) );
+            metaType.AddField( 1, "x" );
+            metaType.AddField( 2, "y" );
+            metaType.AddField( 3, "z" );
         }
     }
 }
