@@ -101,20 +101,14 @@ namespace Belsavel.Core.Protobuf {
         }
 
         public void AfterProtobufDeserialize() {
-#if !UNITY_EDITOR
-
             ///This deserializes the Protobuf serialized class.
             data.Clear();
             data.CopyFrom( keys, values );
-#endif
         }
 
         public void BeforeProtbufSerialize() {
-#if !UNITY_EDITOR
-
             ///This serializes the dictionary for use in Protobuf serialization
             data.CopyTo( out keys, out values );
-#endif
         }
 
         /// <summary>
