@@ -41,9 +41,9 @@ namespace Belsavel.Core.Protobuf {
         }
 
         public static V GetValueOrDefault<K, V>(this IDictionary<K, V> dict, K key) {
-            V ret_b;
-            dict.TryGetValue(key, out ret_b);
-            return ret_b;
+            V value;
+            dict.TryGetValue(key, out value);
+            return value;
         }
 
         public static bool IsEmpty<K, V>(this IDictionary<K, V> dict) {
