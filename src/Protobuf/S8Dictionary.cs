@@ -77,12 +77,12 @@ namespace Belsavel.Core.Protobuf {
         protected static void AddToModel( RuntimeTypeModel model, Type type, bool isDynamic ) {
             MetaType dictionaryMetaType = model.Add( type, true );
             dictionaryMetaType.SetCallbacks( "BeforeProtbufSerialize", string.Empty, string.Empty, "AfterProtobufDeserialize" );
-            ValueMember keyMetaType = dictionaryMetaType.AddField( 1, "keys", typeof(K[]), typeof(K[]) );
-            ValueMember valueMetaType = dictionaryMetaType.AddField( 2, "values", typeof(V[]), typeof(V[]) );
-            keyMetaType.OverwriteList = true;
-            valueMetaType.OverwriteList = true;
+            ValueMember keysMember = dictionaryMetaType.AddField( 1, "keys", typeof(K[]), typeof(K[]) );
+            ValueMember valuesMember = dictionaryMetaType.AddField( 2, "values", typeof(V[]), typeof(V[]) );
+            keysMember.OverwriteList = true;
+            valuesMember.OverwriteList = true;
 
-            valueMetaType.DynamicType = isDynamic;
+            valuesMember.DynamicType = isDynamic;
         }
 
         public void OnBeforeSerialize() {
