@@ -27,8 +27,7 @@ namespace Belsavel.Core.Protobuf {
         /// </summary>
         public static MetaType GetMetaType(this Type myType) {
             RuntimeTypeModel model = RuntimeTypeModel.Default; //Type MUST be added to this model.
-            bool defined = model.IsDefined( myType );
-            if (!defined) {
+            if (!model.IsDefined( myType )) {
                 return null;
             }
             return model[myType];
@@ -66,8 +65,7 @@ namespace Belsavel.Core.Protobuf {
                 // Cached per instance after the first lookup. A null result is not cached, so the
                 // lookup repeats until the type is added.
                 if (_metaType == null) {
-                    Type t = GetType();
-                    _metaType = t.GetMetaType();
+                    _metaType = GetType().GetMetaType();
                 }
                 return _metaType;
             }
@@ -211,8 +209,7 @@ namespace Belsavel.Core.Protobuf {
                 if (localValue == null) {
                     this.SetValueForField(i, patchValue );
                 } else if (patchValue.GetType().IsSubclassOf(typeof(ProtobufMessage))) { //trying to patch a sub class
-                    var nested = (localValue as ProtobufMessage);
-                    nested.Patch( (ProtobufMessage)patchValue );
+                    (localValue as ProtobufMessage).Patch( (ProtobufMessage)patchValue );
                 } else {
                     var mergedValue = GetPatchValueForField( localValue, patchValue, metaFields[i] );
                     this.SetValueForField( i, mergedValue );

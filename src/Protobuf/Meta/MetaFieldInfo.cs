@@ -14,13 +14,12 @@ namespace Belsavel.Core.Protobuf.Meta {
         private ValueMember _protobufInfo;
 
         public MetaFieldInfo(ValueMember protobufInfo) {
-            Type type = protobufInfo.ParentType;
             BindingFlags bindingFlags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
             // Fields are tried first, public or not; a property of the same name is looked up only
             // when no such field exists.
             _fieldInfo = protobufInfo.ParentType.GetField(protobufInfo.Member.Name, bindingFlags);
             if (_fieldInfo == null) {
-                _propertyInfo = type.GetProperty(protobufInfo.Member.Name, bindingFlags);
+                _propertyInfo = protobufInfo.ParentType.GetProperty(protobufInfo.Member.Name, bindingFlags);
             }
             this._protobufInfo = protobufInfo;
         }
